@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Configuration.Install;
+using System.Diagnostics;
+using System.ServiceProcess;
+using Avantage;
+
+namespace AvantageWindowsService {
+    /// <summary>
+    /// installutil finds this class through RunInstaller. Any earlier copy is removed first, then
+    /// the service is registered and started.
+    /// </summary>
+    [RunInstaller(true)]
+    public class ProjectInstaller : Installer {
+        private ServiceProcessInstaller ServiceInstaller;
+        private System.ServiceProcess.ServiceInstaller Service;
+        private IContainer components = null;
+
+        public ProjectInstaller() {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Starts the service right away so it does not wait for the delayed automatic start at the
+        /// next boot.
+        /// </summary>
+        private void Service_AfterInstall(object sender, InstallEventArgs e) {
+            ServiceController sc = new ServiceController(Avantage.AvantageClient.PLIVE_SYNC_SERVICE_NAME);
+            sc.Start();
+        }
+
+        protected override void Dispose(bool disposing) {
+            if (disposing && components != null) {
+                components.Dispose();
+            }
+
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent() {
+            this.ServiceInstaller = new ServiceProcessInstaller();
+            this.Service = new System.ServiceProcess.ServiceInstaller();
+            
+            // ServiceInstaller
+            this.ServiceInstaller.Account = ServiceAccount.LocalSystem;
+            this.ServiceInstaller.Password = null;
+            this.ServiceInstaller.Username = null;
+            // Service
+            this.Service.DelayedAutoStart = true;
+            this.Service.Description = "Service de synchronisation entre AlviLix et Avantage";
+            this.Service.DisplayName = "AlviLix - Avantage Agent";
+            this.Service.ServiceName = "AlviLix - Avantage Agent";
+            this.Service.ServicesDependedOn = new string[] {
+                ""};
+            this.Service.StartType = ServiceStartMode.Automatic;
+            this.Service.AfterInstall += Service_AfterInstall;
+            // ProjectInstaller
+            this.Installers.AddRange(new System.Configuration.Install.Installer[] {
+                this.ServiceInstaller,
+                this.Service});
+            this.AfterInstall += new System.Configuration.Install.InstallEventHandler(this.ProjectInstaller_AfterInstall);
+            this.BeforeInstall += new System.Configuration.Install.InstallEventHandler(this.ProjectInstaller_BeforeInstall);
+            this.BeforeUninstall += new System.Configuration.Install.InstallEventHandler(this.ProjectInstaller_BeforeUninstall);
+        }
+
+        private void ProjectInstaller_AfterInstall(object sender, InstallEventArgs e) {
+        
+        }
+
+        private void ProjectInstaller_BeforeInstall(object sender, InstallEventArgs e) {
+            // Stops and unregisters any existing service with this name so the new registration
+            // does not collide with it.
+            StopService(true);
+        }
+
+        private void ProjectInstaller_BeforeUninstall(object sender, InstallEventArgs e) {
+        }
+
+        private void StopService(bool uninstall) {
+                List<ServiceController> services = new List<ServiceController>(ServiceController.GetServices());
+                // Stops the AlviLix - Avantage service if it is running.
+                foreach (ServiceController sc in services)
+                {
+                    // Only the first matching service is handled because the loop breaks after it.
+                    if (sc.ServiceName == Avantage.AvantageClient.PLIVE_SYNC_SERVICE_NAME)
+                    {
+                        CreateWindowsEventLog(EventLogEntryType.Information, "Stopping existing service");
+                        try
+                        {
+                            // A service that cannot accept a stop request is not stopped, but it
+                            // is still unregistered below.
+                            if (sc.CanStop)
+                            {
+                                sc.Stop();
+                                // Blocks with no timeout until the service reports Stopped.
+                                sc.WaitForStatus(ServiceControllerStatus.Stopped);
+                            }
+                        }
+                        catch (Exception err)
+                        {
+                            // Errors are logged and not rethrown, so the uninstall and the new
+                            // install still go ahead.
+                            CreateWindowsEventLog(EventLogEntryType.Error, "Unable to stopping existing service: " + err.ToString());
+                        }
+
+                        if (uninstall)
+                        {
+                            CreateWindowsEventLog(EventLogEntryType.Information, "Uninstalling existing service...");
+
+                            try
+                            {
+                                System.ServiceProcess.ServiceInstaller installer = new System.ServiceProcess.ServiceInstaller();
+                                installer.Context = new InstallContext();
+                                installer.Context = this.Context;
+                                installer.ServiceName = Avantage.AvantageClient.PLIVE_SYNC_SERVICE_NAME;
+                                installer.Uninstall(null);
+                            }
+                            catch (Exception err)
+                            {
+                                CreateWindowsEventLog(EventLogEntryType.Error, "Unable to uninstall existing service: " + err.ToString());
+                            }
+                        }
+                        break;
+                    }
+                }
+        }
+
+        public static void CreateWindowsEventLog(EventLogEntryType type, string eventText) {
+            string sSource = "Application";
+            string sLog = "Avantage-ServiceInstaller";
+            // The event source is created on first use under the Application log, because writing
+            // to an unregistered source fails.
+            if (!EventLog.SourceExists(sLog))
+                EventLog.CreateEventSource(sLog, sSource);
+            EventLog.WriteEntry(sLog, eventText, type, 0);
+        }
+    }
+}
