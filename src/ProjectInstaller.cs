@@ -26,8 +26,9 @@ namespace AvantageWindowsService {
         /// next boot.
         /// </summary>
         private void Service_AfterInstall(object sender, InstallEventArgs e) {
-            ServiceController sc = new ServiceController(Avantage.AvantageClient.PLIVE_SYNC_SERVICE_NAME);
-            sc.Start();
+            using (ServiceController sc = new ServiceController(Avantage.AvantageClient.PLIVE_SYNC_SERVICE_NAME)) {
+                sc.Start();
+            }
         }
 
         protected override void Dispose(bool disposing) {
