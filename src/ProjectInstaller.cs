@@ -13,8 +13,8 @@ namespace AvantageWindowsService {
     /// </summary>
     [RunInstaller(true)]
     public class ProjectInstaller : Installer {
-        private ServiceProcessInstaller ServiceInstaller;
-        private System.ServiceProcess.ServiceInstaller Service;
+        private ServiceProcessInstaller serviceProcessInstaller;
+        private ServiceInstaller serviceInstaller;
         private IContainer components = null;
 
         public ProjectInstaller() {
@@ -25,7 +25,7 @@ namespace AvantageWindowsService {
         /// Starts the service right away so it does not wait for the delayed automatic start at the
         /// next boot.
         /// </summary>
-        private void Service_AfterInstall(object sender, InstallEventArgs e) {
+        private void serviceInstaller_AfterInstall(object sender, InstallEventArgs e) {
             using (ServiceController sc = new ServiceController(Avantage.AvantageClient.PLIVE_SYNC_SERVICE_NAME)) {
                 sc.Start();
             }
@@ -40,26 +40,26 @@ namespace AvantageWindowsService {
         }
 
         private void InitializeComponent() {
-            this.ServiceInstaller = new ServiceProcessInstaller();
-            this.Service = new System.ServiceProcess.ServiceInstaller();
+            this.serviceProcessInstaller = new ServiceProcessInstaller();
+            this.serviceInstaller = new ServiceInstaller();
             
-            // ServiceInstaller
-            this.ServiceInstaller.Account = ServiceAccount.LocalSystem;
-            this.ServiceInstaller.Password = null;
-            this.ServiceInstaller.Username = null;
-            // Service
-            this.Service.DelayedAutoStart = true;
-            this.Service.Description = "Service de synchronisation entre AlviLix et Avantage";
-            this.Service.DisplayName = "AlviLix - Avantage Agent";
-            this.Service.ServiceName = "AlviLix - Avantage Agent";
-            this.Service.ServicesDependedOn = new string[] {
+            // serviceProcessInstaller
+            this.serviceProcessInstaller.Account = ServiceAccount.LocalSystem;
+            this.serviceProcessInstaller.Password = null;
+            this.serviceProcessInstaller.Username = null;
+            // serviceInstaller
+            this.serviceInstaller.DelayedAutoStart = true;
+            this.serviceInstaller.Description = "Service de synchronisation entre AlviLix et Avantage";
+            this.serviceInstaller.DisplayName = "AlviLix - Avantage Agent";
+            this.serviceInstaller.ServiceName = "AlviLix - Avantage Agent";
+            this.serviceInstaller.ServicesDependedOn = new string[] {
                 ""};
-            this.Service.StartType = ServiceStartMode.Automatic;
-            this.Service.AfterInstall += Service_AfterInstall;
+            this.serviceInstaller.StartType = ServiceStartMode.Automatic;
+            this.serviceInstaller.AfterInstall += serviceInstaller_AfterInstall;
             // ProjectInstaller
             this.Installers.AddRange(new System.Configuration.Install.Installer[] {
-                this.ServiceInstaller,
-                this.Service});
+                this.serviceProcessInstaller,
+                this.serviceInstaller});
             this.AfterInstall += new System.Configuration.Install.InstallEventHandler(this.ProjectInstaller_AfterInstall);
             this.BeforeInstall += new System.Configuration.Install.InstallEventHandler(this.ProjectInstaller_BeforeInstall);
             this.BeforeUninstall += new System.Configuration.Install.InstallEventHandler(this.ProjectInstaller_BeforeUninstall);
@@ -111,7 +111,7 @@ namespace AvantageWindowsService {
 
                             try
                             {
-                                System.ServiceProcess.ServiceInstaller installer = new System.ServiceProcess.ServiceInstaller();
+                                ServiceInstaller installer = new ServiceInstaller();
                                 installer.Context = new InstallContext();
                                 installer.Context = this.Context;
                                 installer.ServiceName = Avantage.AvantageClient.PLIVE_SYNC_SERVICE_NAME;
