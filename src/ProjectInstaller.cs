@@ -112,7 +112,6 @@ namespace AvantageWindowsService {
                             try
                             {
                                 ServiceInstaller installer = new ServiceInstaller();
-                                installer.Context = new InstallContext();
                                 installer.Context = this.Context;
                                 installer.ServiceName = Avantage.AvantageClient.PLIVE_SYNC_SERVICE_NAME;
                                 installer.Uninstall(null);
