@@ -127,13 +127,13 @@ namespace AvantageWindowsService {
         }
 
         public static void CreateWindowsEventLog(EventLogEntryType type, string eventText) {
-            string sSource = "Application";
-            string sLog = "Avantage-ServiceInstaller";
+            string sLog = "Application";
+            string sSource = "Avantage-ServiceInstaller";
             // The event source is created on first use under the Application log, because writing
             // to an unregistered source fails.
-            if (!EventLog.SourceExists(sLog))
-                EventLog.CreateEventSource(sLog, sSource);
-            EventLog.WriteEntry(sLog, eventText, type, 0);
+            if (!EventLog.SourceExists(sSource))
+                EventLog.CreateEventSource(sSource, sLog);
+            EventLog.WriteEntry(sSource, eventText, type, 0);
         }
     }
 }
