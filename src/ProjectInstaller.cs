@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.Configuration.Install;
 using System.Diagnostics;
@@ -79,9 +78,8 @@ namespace AvantageWindowsService {
         }
 
         private void StopService(bool uninstall) {
-                List<ServiceController> services = new List<ServiceController>(ServiceController.GetServices());
                 // Stops the AlviLix - Avantage service if it is running.
-                foreach (ServiceController sc in services)
+                foreach (ServiceController sc in ServiceController.GetServices())
                 {
                     // Only the first matching service is handled because the loop breaks after it.
                     if (sc.ServiceName == Avantage.AvantageClient.PLIVE_SYNC_SERVICE_NAME)
